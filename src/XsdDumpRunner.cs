@@ -67,7 +67,7 @@ namespace dumpXsd
 
                         // The selector and field paths share one line, which is ended after the
                         // loop.
-                        Console.Write("     Selector:{0} -", selector);
+                        Console.Write("     Selector:{0} -", selector.XPath);
                         foreach(XmlSchemaXPath p in relationship.Fields)
                             Console.Write("{0} ", p.XPath);
                         Console.WriteLine(); 
@@ -167,6 +167,10 @@ namespace dumpXsd
                     // instead of being reported and skipped.
                     schema = XmlSchema.Read(reader, null);
                 }
+                // Compiling fills schema.Elements, where the DataSet root is looked for.
+                XmlSchemaSet set = new XmlSchemaSet();
+                set.Add(schema);
+                set.Compile();
             }
             return schema;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Xml.Schema;
 using Xunit;
 
 namespace dumpXsd.Tests
@@ -28,6 +29,68 @@ namespace dumpXsd.Tests
         public void NoArgumentPrintsUsageLineOnly()
         {
             Assert.Equal("Run with one XsdFileName" + Environment.NewLine, run());
+        }
+
+        [Fact]
+        public void DataSetSchemaPrintsItsTablesFieldsAndConstraints()
+        {
+            string[] expected =
+            {
+                " --- Table Customer ----",
+                "  Field: Id",
+                "  Field: Email",
+                "  XmlSchemaKey: CustomerKey",
+                "     Selector:. -Id ",
+                "  XmlSchemaUnique:CustomerEmail",
+                "     Selector:. -Email ",
+                " --- Table Order ----",
+                "  Field: OrderId",
+                "  Field: CustomerId",
+                "  XmlSchemaKeyref: OrderCustomer",
+                "     Selector:. -CustomerId ",
+                ""
+            };
+            Assert.Equal(string.Join(Environment.NewLine, expected), run("Shop.xsd"));
+        }
+
+        [Fact]
+        public void SchemaWithoutDataSetRootPrintsItsTopLevelElementsAsTables()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path,
+                "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>" +
+                "<xs:element name='A'><xs:complexType><xs:sequence><xs:element name='A1' type='xs:int'/></xs:sequence></xs:complexType></xs:element>" +
+                "<xs:element name='B'><xs:complexType><xs:sequence><xs:element name='B1' type='xs:int'/><xs:element name='B2' type='xs:int'/></xs:sequence></xs:complexType></xs:element>" +
+                "</xs:schema>");
+            try
+            {
+                string[] expected = { " --- Table A ----", "  Field: A1", " --- Table B ----", "  Field: B1", "  Field: B2", "" };
+                Assert.Equal(string.Join(Environment.NewLine, expected), run(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void MissingFileAndInvalidSchemaThrow()
+        {
+            TargetInvocationException missing = Assert.Throws<TargetInvocationException>(() => run("NoSuchFile.xsd"));
+            Assert.IsType<FileNotFoundException>(missing.InnerException);
+
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path,
+                "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='A' type='Undeclared'/></xs:schema>");
+            try
+            {
+                TargetInvocationException invalid = Assert.Throws<TargetInvocationException>(() => run(path));
+                Assert.IsType<XmlSchemaException>(invalid.InnerException);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
