@@ -25,6 +25,20 @@ namespace dumpXsd.Tests
             return output.ToString();
         }
 
+        private static string runOnSchema(string xsd)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, xsd);
+            try
+            {
+                return run(path);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void NoArgumentPrintsUsageLineOnly()
         {
@@ -56,21 +70,12 @@ namespace dumpXsd.Tests
         [Fact]
         public void SchemaWithoutDataSetRootPrintsItsTopLevelElementsAsTables()
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path,
+            string[] expected = { " --- Table A ----", "  Field: A1", " --- Table B ----", "  Field: B1", "  Field: B2", "" };
+            Assert.Equal(string.Join(Environment.NewLine, expected), runOnSchema(
                 "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>" +
                 "<xs:element name='A'><xs:complexType><xs:sequence><xs:element name='A1' type='xs:int'/></xs:sequence></xs:complexType></xs:element>" +
                 "<xs:element name='B'><xs:complexType><xs:sequence><xs:element name='B1' type='xs:int'/><xs:element name='B2' type='xs:int'/></xs:sequence></xs:complexType></xs:element>" +
-                "</xs:schema>");
-            try
-            {
-                string[] expected = { " --- Table A ----", "  Field: A1", " --- Table B ----", "  Field: B1", "  Field: B2", "" };
-                Assert.Equal(string.Join(Environment.NewLine, expected), run(path));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+                "</xs:schema>"));
         }
 
         [Fact]
@@ -79,18 +84,9 @@ namespace dumpXsd.Tests
             TargetInvocationException missing = Assert.Throws<TargetInvocationException>(() => run("NoSuchFile.xsd"));
             Assert.IsType<FileNotFoundException>(missing.InnerException);
 
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path,
-                "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='A' type='Undeclared'/></xs:schema>");
-            try
-            {
-                TargetInvocationException invalid = Assert.Throws<TargetInvocationException>(() => run(path));
-                Assert.IsType<XmlSchemaException>(invalid.InnerException);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+            TargetInvocationException invalid = Assert.Throws<TargetInvocationException>(() => runOnSchema(
+                "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='A' type='Undeclared'/></xs:schema>"));
+            Assert.IsType<XmlSchemaException>(invalid.InnerException);
         }
     }
 }
