@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Schema;
 
@@ -43,12 +44,13 @@ namespace dumpXsd
                 Console.WriteLine(" --- Table {0} ----", table.Name);
 
                 // dump the fields in the table
-                XmlSchemaComplexType fields = table.SchemaType as XmlSchemaComplexType;
-                // Each table is expected to declare an inline complex type whose particle is a
-                // group. Each item of that group is printed as one field.
-                XmlSchemaGroupBase fieldinfo = (XmlSchemaGroupBase)fields.Particle;
-                foreach(XmlSchemaElement element in fieldinfo.Items)
-                    Console.WriteLine("  Field: {0}" ,element.Name);
+                XmlSchemaComplexType fields = table.ElementSchemaType as XmlSchemaComplexType;
+                // A table of complex type whose compiled content is a group prints each element
+                // of that group as one field; any other table prints no fields.
+                XmlSchemaGroupBase fieldinfo = fields != null ? fields.ContentTypeParticle as XmlSchemaGroupBase : null;
+                if (fieldinfo != null)
+                    foreach(XmlSchemaElement element in fieldinfo.Items.OfType<XmlSchemaElement>())
+                        Console.WriteLine("  Field: {0}" ,element.Name);
 
                 // go through all the relationships
                 foreach(XmlSchemaObject con in table.Constraints)
@@ -85,7 +87,7 @@ namespace dumpXsd
         {
             XmlSchemaObjectCollection elements = schema.Items;
             // Tables come from the schema's global elements. If none is marked as the data set
-            // root, the schema's top-level items are returned as the tables instead.
+            // root, the schema's top-level elements are returned as the tables instead.
             XmlSchemaObjectTable tables = schema.Elements;
             foreach (XmlSchemaObject element in tables.Values)
             {
@@ -102,9 +104,8 @@ namespace dumpXsd
                     break;
                 }
             }
-            // Convert the collection to an array
-            XmlSchemaElement[] retval = new XmlSchemaElement[elements.Count];
-            elements.CopyTo(retval,0);
+            // Convert the collection's elements to an array, leaving out annotations and types
+            XmlSchemaElement[] retval = elements.OfType<XmlSchemaElement>().ToArray();
             return retval;
         }
 
@@ -132,7 +133,7 @@ namespace dumpXsd
                         // Lowercasing both sides makes the match case-insensitive. The attribute
                         // name is compared with its prefix, so the root must use the prefix
                         // msdata.
-                        if (xa.Name.ToLower() == "msdata:isdataset" && xa.Value.ToLower() == "true")
+                        if (xa.Name.ToLowerInvariant() == "msdata:isdataset" && xa.Value.ToLowerInvariant() == "true")
                             return true;
                     }
                 }
@@ -154,7 +155,7 @@ namespace dumpXsd
             XmlSchema schema;
             // FileMode.Open requires the file to exist already. A missing path throws instead of
             // creating a file.
-            using (FileStream file = File.Open(fileName, FileMode.Open))
+            using (FileStream file = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.DtdProcessing = DtdProcessing.Parse;

@@ -76,6 +76,13 @@ namespace dumpXsd.Tests
                 "<xs:element name='A'><xs:complexType><xs:sequence><xs:element name='A1' type='xs:int'/></xs:sequence></xs:complexType></xs:element>" +
                 "<xs:element name='B'><xs:complexType><xs:sequence><xs:element name='B1' type='xs:int'/><xs:element name='B2' type='xs:int'/></xs:sequence></xs:complexType></xs:element>" +
                 "</xs:schema>"));
+
+            Assert.Equal(" --- Table C ----" + Environment.NewLine + "  Field: C1" + Environment.NewLine, runOnSchema(
+                "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>" +
+                "<xs:annotation><xs:documentation>C</xs:documentation></xs:annotation>" +
+                "<xs:simpleType name='S'><xs:restriction base='xs:int'/></xs:simpleType>" +
+                "<xs:element name='C'><xs:complexType><xs:sequence><xs:element name='C1' type='S'/></xs:sequence></xs:complexType></xs:element>" +
+                "</xs:schema>"));
         }
 
         [Fact]
