@@ -29,8 +29,8 @@ namespace dumpXsd
         private void dumpXsdFile(string path)
         {
             // Create an XmlSchema instance by using the Read method.
-            XmlSchema s1 = readXSDFile(path);
-            dumpSchema(s1);
+            XmlSchema schema = readXSDFile(path);
+            dumpSchema(schema);
         }
 
         private void dumpSchema(XmlSchema schema)
