@@ -44,10 +44,10 @@ namespace dumpXsd
                 Console.WriteLine(" --- Table {0} ----", table.Name);
 
                 // dump the fields in the table
-                XmlSchemaComplexType fields = table.ElementSchemaType as XmlSchemaComplexType;
+                XmlSchemaComplexType tableType = table.ElementSchemaType as XmlSchemaComplexType;
                 // A table of complex type whose compiled content is a group prints each element
                 // of that group as one field; any other table prints no fields.
-                XmlSchemaGroupBase fieldinfo = fields != null ? fields.ContentTypeParticle as XmlSchemaGroupBase : null;
+                XmlSchemaGroupBase fieldinfo = tableType != null ? tableType.ContentTypeParticle as XmlSchemaGroupBase : null;
                 if (fieldinfo != null)
                     foreach(XmlSchemaElement element in fieldinfo.Items.OfType<XmlSchemaElement>())
                         Console.WriteLine("  Field: {0}" ,element.Name);
