@@ -105,8 +105,7 @@ namespace dumpXsd
                 }
             }
             // Convert the collection's elements to an array, leaving out annotations and types
-            XmlSchemaElement[] retval = elements.OfType<XmlSchemaElement>().ToArray();
-            return retval;
+            return elements.OfType<XmlSchemaElement>().ToArray();
         }
 
 
